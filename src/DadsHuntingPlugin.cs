@@ -107,10 +107,10 @@ namespace DadsHunting
             }
 
             var playerPosition = player.transform.position;
-            // Squared to match DistanceXZ, e.g. a 50 m range gives 2500.
-            var detectionRange = _detectionRange.Value * _detectionRange.Value;
+            // Squared to match SquaredDistanceXZ, e.g. a 50 m range gives 2500.
+            var squaredRange = _detectionRange.Value * _detectionRange.Value;
             // Squared radius, (diameter / 2)^2, e.g. a 25 m diameter gives 12.5^2 = 156.25.
-            var circleRadius = _circleDiameter.Value * _circleDiameter.Value * 0.25f;
+            var squaredRadius = _circleDiameter.Value * _circleDiameter.Value * 0.25f;
             var zdos = ZDOMan.instance;
             var scene = ZNetScene.instance;
             if (zdos == null || scene == null || ZoneSystem.instance == null)
@@ -134,7 +134,7 @@ namespace DadsHunting
             {
                 var zdo = zdos.GetZDO(pair.Key);
                 if (zdo == null || !TryGetLivePosition(zdo, scene, prefabHash, out var position)
-                    || DistanceXZ(playerPosition, position) > circleRadius)
+                    || SquaredDistanceXZ(playerPosition, position) > squaredRadius)
                 {
                     _releaseCompleted.Add(pair.Key);
                 }
@@ -152,7 +152,7 @@ namespace DadsHunting
             // The current target is kept across scans until it dies, despawns or leaves detection
             // range, so a nearer quarry does not steal the circle.
             if (target != null && (!TryGetLivePosition(target, scene, prefabHash, out targetPosition)
-                || DistanceXZ(playerPosition, targetPosition) > detectionRange))
+                || SquaredDistanceXZ(playerPosition, targetPosition) > squaredRange))
             {
                 target = null;
             }
@@ -166,12 +166,12 @@ namespace DadsHunting
             {
                 // Starting at the squared range means only quarry within range can win. With "<=",
                 // the later entry wins a tie.
-                var nearest = detectionRange;
+                var nearest = squaredRange;
                 foreach (var zdo in _nearObjects)
                 {
                     if (!_completed.ContainsKey(zdo.m_uid) && TryGetLivePosition(zdo, scene, prefabHash, out var position))
                     {
-                        var distance = DistanceXZ(playerPosition, position);
+                        var distance = SquaredDistanceXZ(playerPosition, position);
                         if (distance <= nearest)
                         {
                             nearest = distance;
@@ -213,7 +213,7 @@ namespace DadsHunting
 
             // The timer starts on first entry into the circle and is not reset by stepping out
             // again while the target is kept.
-            if (DistanceXZ(playerPosition, _circleCenter) <= circleRadius && _enteredAt < 0f)
+            if (SquaredDistanceXZ(playerPosition, _circleCenter) <= squaredRadius && _enteredAt < 0f)
             {
                 _enteredAt = Time.time;
             }
@@ -230,7 +230,7 @@ namespace DadsHunting
         /// Returns the squared horizontal distance, ignoring height, so every caller compares it
         /// with a squared limit and never takes a root.
         /// </summary>
-        private static float DistanceXZ(Vector3 a, Vector3 b)
+        private static float SquaredDistanceXZ(Vector3 a, Vector3 b)
         {
             var dx = a.x - b.x;
             var dz = a.z - b.z;
