@@ -160,10 +160,7 @@ namespace DadsHunting
             if (target == null)
             {
                 ClearTarget();
-            }
 
-            if (target == null)
-            {
                 // Starting at the squared range means only quarry within range can win. With "<=",
                 // the later entry wins a tie.
                 var nearest = squaredRange;
