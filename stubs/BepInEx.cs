@@ -11,14 +11,14 @@ namespace BepInEx
 
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
+        public BepInPlugin(string guid, string name, string version) => GUID = guid;
 
         public string GUID { get; }
     }
 
     public sealed class BepInProcess : Attribute
     {
-        public BepInProcess(string ProcessName)
+        public BepInProcess(string processName)
         {
         }
     }
